@@ -1,0 +1,44 @@
+using System;
+using System.Threading.Tasks;
+using System.Net.Http.Json;
+using GeneradorCertificadoLocal.Nucleo.Interfaces;
+using GeneradorCertificadoLocal.Nucleo.Modelos;
+using System.Net;
+using System.Text.Json;
+
+namespace GeneradorCertificadoLocal.Infraestructura.Servicios
+{
+    public class Identificacion : IServicioIdentificacion
+    {
+        public async Task<string?> ObtenerTokenAsync(Credencial credencial)
+        {
+            try
+            {
+                using (HttpClient cliente = new())
+                {
+                    HttpResponseMessage respuestaErrorPeticion = await cliente.PostAsJsonAsync(
+                    "https://registro.autoridad.example/api/Token", credencial);
+
+                    if (respuestaErrorPeticion.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                    {
+                        string contenido = await respuestaErrorPeticion.Content.ReadAsStringAsync();
+
+                        var jsonOptions = new JsonSerializerOptions
+                        {
+                            PropertyNameCaseInsensitive = true,
+                        };
+                        throw new Exception(JsonSerializer.Deserialize<ErrorBack>(contenido, jsonOptions)?.Errors?[0].Detail);
+                    }
+
+                    Respuesta<string>? respuestaExitosa = await respuestaErrorPeticion.Content.ReadFromJsonAsync<Respuesta<string>?>();
+
+                    return respuestaExitosa?.Dato;
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception($"Falla en obtención de Token: {ex.Message}");
+            }
+        }
+    }
+}

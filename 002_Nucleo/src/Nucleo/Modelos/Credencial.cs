@@ -1,0 +1,7 @@
+namespace GeneradorCertificadoLocal.Nucleo.Modelos;
+
+public class Credencial
+{
+    public string Usuario { get; set; }
+    public string Clave { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace GeneradorCertificadoLocal.Nucleo.Modelos;
+
+public class ErrorBack
+{
+    public Error[] Errors { get; set; }
+}

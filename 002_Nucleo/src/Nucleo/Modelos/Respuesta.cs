@@ -1,0 +1,6 @@
+namespace GeneradorCertificadoLocal.Nucleo.Modelos;
+
+public class Respuesta<T>
+{
+    public T Dato { get; set; }
+}
