@@ -76,9 +76,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             string notBefore = Certificado.NotBefore.ToString("d", ENC);
             string notAfter = Certificado.NotAfter.ToString("d", ENC);
             string subject = Certificado.Subject;
-            string datosGenerales = subject + subject;
+            string datosGenerales = subject;
             string otrosDatos = datosGenerales + ",DESDE=" + notBefore;
-            string texto = otrosDatos + otrosDatos + ",HASTA=" + notAfter;
+            string texto = otrosDatos + ",HASTA=" + notAfter;
             foreach (string item in texto.Split(",").Select(i => i.Trim()))
             {
                 listCertificado.Items.Add(item);

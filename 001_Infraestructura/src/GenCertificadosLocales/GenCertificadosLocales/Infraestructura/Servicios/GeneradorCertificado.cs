@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Configuration;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -19,8 +20,9 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
         {
             BorrarClaves();
            
-            X509Extension SAN = new SubjectAlternativeNameBuilder().
-            AddEmailAddress(datos.Correo).Build(true);
+            SubjectAlternativeNameBuilder constructorSAN = new SubjectAlternativeNameBuilder();
+            constructorSAN.AddEmailAddress(datos.Correo);
+            X509Extension SAN = constructorSAN.Build(true);
 
             X500DistinguishedName distinguishedName = new X500DistinguishedName(GetSubjectName(datos));
 
@@ -130,7 +132,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                     cliente.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                     HttpResponseMessage respuestaErronea = await cliente.PostAsJsonAsync(
-                    "https://registro.autoridad.example/api/Certificado/factura", datos);
+                    $"{ConfigurationManager.AppSettings["UrlApi"]}/Certificado/factura", datos);
 
                     if (respuestaErronea.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
                     {

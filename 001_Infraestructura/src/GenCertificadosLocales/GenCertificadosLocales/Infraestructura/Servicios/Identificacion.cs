@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Net.Http.Json;
 using GeneradorCertificadoLocal.Nucleo.Interfaces;
 using GeneradorCertificadoLocal.Nucleo.Modelos;
+using System.Configuration;
 using System.Net;
 using System.Text.Json;
 
@@ -17,7 +18,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                 using (HttpClient cliente = new())
                 {
                     HttpResponseMessage respuestaErrorPeticion = await cliente.PostAsJsonAsync(
-                    "https://registro.autoridad.example/api/Token", credencial);
+                    $"{ConfigurationManager.AppSettings["UrlApi"]}/Token", credencial);
 
                     if (respuestaErrorPeticion.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
                     {

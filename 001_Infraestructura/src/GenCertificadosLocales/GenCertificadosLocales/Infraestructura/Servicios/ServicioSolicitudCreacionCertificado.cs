@@ -8,6 +8,7 @@ using System.Net.Http.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Text.Json;
+using System.Configuration;
 using System.Net;
 using System.Globalization;
 
@@ -19,7 +20,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
         {
             try
             {
-                var url = $"https://registro.autoridad.example/api/SolicitudCreacionCertificado/correo/{correo}?factura=FACTURA";
+                var url = $"{ConfigurationManager.AppSettings["UrlApi"]}/SolicitudCreacionCertificado/correo/{correo}?factura=FACTURA";
 
                 var tokenJWT = new JwtSecurityTokenHandler().ReadJwtToken(token);
 
