@@ -113,7 +113,6 @@ namespace GeneradorCertifidadoLocal.Fachada
             try
             {
                 listCertificados.DataSource = recuperadorCertificados.Obtener().Cast<X509Certificate2>().ToList();
-                listCertificados.DisplayMember = "Subject";
             }
             catch (Exception ex)
             {
@@ -233,6 +232,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             // 
             // listCertificados
             // 
+            listCertificados.DisplayMember = "Subject";
             listCertificados.Location = new Point(20, 245);
             listCertificados.Name = "listCertificados";
             listCertificados.Size = new Size(560, 200);
