@@ -40,7 +40,7 @@ namespace GeneradorCertificadoLocal.Pruebas
         {
             var datos = new CertificadoBase
             {
-                NombreComun = "Ana Pérez", Organizacion = "Ejemplo S.A.S.", Calle = "Calle 10 # 20-30", Titulo = "Ingeniera",
+                NombreComun = "Ana Pérez", Organizacion = "Ejemplo \"Uno\", S.A.S.", Calle = "Calle 10 # 20-30", Titulo = "Ingeniera",
                 Localidad = "Bogotá", Estado = "Cundinamarca", Nombre = "Ana", Apellido = "Pérez", SerialNumber = "52123456",
                 Pais = "CO", Area = "Finanzas", Cargo = "Gerente", OrganizacionId = "nit-900123456", Correo = "ana.perez@ejemplo.co"
             };
@@ -51,7 +51,7 @@ namespace GeneradorCertificadoLocal.Pruebas
             X509Name sujeto = solicitud.GetCertificationRequestInfo().Subject;
             var esperados = new (DerObjectIdentifier, string)[]
             {
-                (X509Name.CN, "Ana Pérez"), (X509Name.O, "EJEMPLO S.A.S."), (X509Name.Street, "CALLE 10 # 20-30"), (X509Name.T, "INGENIERA"),
+                (X509Name.CN, "Ana Pérez"), (X509Name.O, "EJEMPLO \"UNO\", S.A.S."), (X509Name.Street, "CALLE 10 # 20-30"), (X509Name.T, "INGENIERA"),
                 (X509Name.L, "BOGOTÁ"), (X509Name.ST, "CUNDINAMARCA"), (X509Name.GivenName, "ANA"), (X509Name.Surname, "PÉREZ"),
                 (X509Name.SerialNumber, "52123456"), (X509Name.C, "CO"), (X509Name.OU, "Finanzas"), (X509Name.OU, "Gerente"),
                 (X509Name.UniqueIdentifier, "NIT-900123456")

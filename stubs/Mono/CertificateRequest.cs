@@ -3,6 +3,7 @@
 // Solo los miembros que llama GeneradorCertificado; BouncyCastle codifica y firma la solicitud PKCS#10.
 using System.Collections.ObjectModel;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
@@ -38,7 +39,12 @@ namespace System.Security.Cryptography.X509Certificates
             var atributos = new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(extensiones.Generate())));
             var firmador = new Asn1SignatureFactory(algoritmoHash.Name + "WITHRSA", parDeClaves.Private);
 
-            return new Pkcs10CertificationRequest(firmador, new X509Name(sujeto.Name), parDeClaves.Public, atributos).GetDerEncoded();
+            // Los valores llegan entre comillas, con las de dentro dobladas, como los lee Windows; X509Name no admite
+            // comillas dentro de un valor entrecomillado, así que cada valor pasa a su forma con '\'.
+            string nombre = Regex.Replace(sujeto.Name, "\"((?:[^\"]|\"\")*)\"",
+                valor => Regex.Replace(valor.Groups[1].Value.Replace("\"\"", "\""), "[\\\\,+\"<>;=]|^#", "\\$0"));
+
+            return new Pkcs10CertificationRequest(firmador, new X509Name(nombre), parDeClaves.Public, atributos).GetDerEncoded();
         }
     }
 }

@@ -79,7 +79,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             string datosGenerales = subject;
             string otrosDatos = datosGenerales + ",DESDE=" + notBefore;
             string texto = otrosDatos + ",HASTA=" + notAfter;
-            foreach (string item in texto.Split(",").Select(i => i.Trim()))
+            foreach (string item in System.Text.RegularExpressions.Regex.Split(texto, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(i => i.Trim()))
             {
                 listCertificado.Items.Add(item);
             }

@@ -81,46 +81,49 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
             if (string.IsNullOrEmpty(datos?.NombreComun?.Trim()))
                 throw new Exception("El (CN=) es imprescindible!");
             else
-                nombreSujeto += "CN=" + datos.NombreComun.Trim();
+                nombreSujeto += "CN=" + Entrecomillar(datos.NombreComun.Trim());
 
             if (!string.IsNullOrEmpty(datos?.Organizacion?.Trim()))
-                nombreSujeto += ",O=" + datos.Organizacion.Trim().ToUpper();
+                nombreSujeto += ",O=" + Entrecomillar(datos.Organizacion.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Calle?.Trim()))
-                nombreSujeto += ",STREET=" + datos.Calle.Trim().ToUpper();
+                nombreSujeto += ",STREET=" + Entrecomillar(datos.Calle.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Titulo?.Trim()))
-                nombreSujeto += ",T=" + datos.Titulo.Trim().ToUpper();
+                nombreSujeto += ",T=" + Entrecomillar(datos.Titulo.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Localidad?.Trim()))
-                nombreSujeto += ",L=" + datos.Localidad.Trim().ToUpper();
+                nombreSujeto += ",L=" + Entrecomillar(datos.Localidad.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Estado?.Trim()))
-                nombreSujeto += ",ST=" + datos.Estado.Trim().ToUpper();
+                nombreSujeto += ",ST=" + Entrecomillar(datos.Estado.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Nombre?.Trim()))
-                nombreSujeto += ",2.5.4.42=" + datos.Nombre.Trim().ToUpper();
+                nombreSujeto += ",2.5.4.42=" + Entrecomillar(datos.Nombre.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.Apellido?.Trim()))
-                nombreSujeto += ",2.5.4.4=" + datos.Apellido.Trim().ToUpper();
+                nombreSujeto += ",2.5.4.4=" + Entrecomillar(datos.Apellido.Trim().ToUpper());
 
             if (!string.IsNullOrEmpty(datos?.SerialNumber?.Trim()))
-                nombreSujeto += ",2.5.4.5=" + datos.SerialNumber.Trim();
+                nombreSujeto += ",2.5.4.5=" + Entrecomillar(datos.SerialNumber.Trim());
 
             if (!string.IsNullOrEmpty(datos?.Pais?.Trim()))
-                nombreSujeto += ",2.5.4.6=" + datos.Pais.Trim();
+                nombreSujeto += ",2.5.4.6=" + Entrecomillar(datos.Pais.Trim());
 
             if (!string.IsNullOrEmpty(datos?.Area?.Trim()))
-                nombreSujeto += ",OU=" + datos.Area.Trim();
+                nombreSujeto += ",OU=" + Entrecomillar(datos.Area.Trim());
 
             if (!string.IsNullOrEmpty(datos?.Cargo?.Trim()))
-                nombreSujeto += ",OU=" + datos.Cargo.Trim();
+                nombreSujeto += ",OU=" + Entrecomillar(datos.Cargo.Trim());
 
             if (!string.IsNullOrEmpty(datos?.OrganizacionId?.Trim()))
-                nombreSujeto += ",2.5.4.45=" + datos.OrganizacionId.Trim().ToUpper();
+                nombreSujeto += ",2.5.4.45=" + Entrecomillar(datos.OrganizacionId.Trim().ToUpper());
 
             return nombreSujeto;
         }
+
+        // Cada valor va entre comillas, con las comillas de dentro dobladas, para que una coma, un '+' o un ';' no parta el nombre.
+        static string Entrecomillar(string valor) => "\"" + valor.Replace("\"", "\"\"") + "\"";
 
         public async Task CrearCertificado(CertificadoBase datos,string token)
         {
@@ -156,7 +159,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
 
                         using (X509Store almacenDeCertificados = new(StoreName.My, StoreLocation.CurrentUser))
                         {
-                            X509KeyStorageFlags flags = X509KeyStorageFlags.Exportable;
+                            X509KeyStorageFlags flags = X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet;
                             X509Certificate2 certificadoAlmacenable = new X509Certificate2(certificadoConLlavePrivada.Export(X509ContentType.Pfx, ""), "", flags);
 
                             almacenDeCertificados.Open(OpenFlags.ReadWrite);
