@@ -11,7 +11,7 @@ namespace GeneradorCertifidadoLocal.Fachada
         private SplitContainer splitContainer1;
         private Label label3;
         private SplitContainer splitContainer2;
-        private Button btnGenerarCertificado;
+        private Button btnExportarCertificado;
         private ListBox listCertificado;
         private TableLayoutPanel tableLayoutPanel1;
         private Label label58;
@@ -24,7 +24,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             InitializeComponent();
         }
 
-        private async void btnGenerarCertificado_Click(object sender, EventArgs e)
+        private async void btnExportarCertificado_Click(object sender, EventArgs e)
         {
             try
             {
@@ -136,7 +136,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             txtClave = new TextBox();
             txtClaveConfirmacion = new TextBox();
             listCertificado = new ListBox();
-            btnGenerarCertificado = new Button();
+            btnExportarCertificado = new Button();
             ((System.ComponentModel.ISupportInitialize)splitContainer1).BeginInit();
             splitContainer1.Panel1.SuspendLayout();
             splitContainer1.Panel2.SuspendLayout();
@@ -196,7 +196,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             // splitContainer2.Panel2
             // 
             splitContainer2.Panel2.BackColor = Color.FloralWhite;
-            splitContainer2.Panel2.Controls.Add(btnGenerarCertificado);
+            splitContainer2.Panel2.Controls.Add(btnExportarCertificado);
             splitContainer2.Size = new Size(432, 403);
             splitContainer2.SplitterDistance = 337;
             splitContainer2.TabIndex = 0;
@@ -270,19 +270,19 @@ namespace GeneradorCertifidadoLocal.Fachada
             listCertificado.Size = new Size(377, 204);
             listCertificado.TabIndex = 0;
             // 
-            // btnGenerarCertificado
+            // btnExportarCertificado
             // 
-            btnGenerarCertificado.Anchor = AnchorStyles.Left | AnchorStyles.Right;
-            btnGenerarCertificado.BackColor = SystemColors.Menu;
-            btnGenerarCertificado.Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point);
-            btnGenerarCertificado.ForeColor = Color.FromArgb(0, 0, 192);
-            btnGenerarCertificado.Location = new Point(114, 13);
-            btnGenerarCertificado.Name = "btnGenerarCertificado";
-            btnGenerarCertificado.Size = new Size(209, 37);
-            btnGenerarCertificado.TabIndex = 1;
-            btnGenerarCertificado.Text = "Exportar Certificado";
-            btnGenerarCertificado.UseVisualStyleBackColor = false;
-            btnGenerarCertificado.Click += btnGenerarCertificado_Click;
+            btnExportarCertificado.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            btnExportarCertificado.BackColor = SystemColors.Menu;
+            btnExportarCertificado.Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point);
+            btnExportarCertificado.ForeColor = Color.FromArgb(0, 0, 192);
+            btnExportarCertificado.Location = new Point(114, 13);
+            btnExportarCertificado.Name = "btnExportarCertificado";
+            btnExportarCertificado.Size = new Size(209, 37);
+            btnExportarCertificado.TabIndex = 1;
+            btnExportarCertificado.Text = "Exportar Certificado";
+            btnExportarCertificado.UseVisualStyleBackColor = false;
+            btnExportarCertificado.Click += btnExportarCertificado_Click;
             // 
             // FrmExportadorCertificado
             // 
