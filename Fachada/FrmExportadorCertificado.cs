@@ -72,12 +72,11 @@ namespace GeneradorCertifidadoLocal.Fachada
 
         private void FrmExportadorCertificado_Load(object sender, EventArgs e)
         {
-            System.Globalization.DateTimeFormatInfo ENC = System.Globalization.CultureInfo.CreateSpecificCulture("es-CO").DateTimeFormat;
-            string notBefore = Certificado.NotBefore.ToString("d", ENC);
-            string notAfter = Certificado.NotAfter.ToString("d", ENC);
+            System.Globalization.DateTimeFormatInfo dtfi = System.Globalization.CultureInfo.CreateSpecificCulture("es-CO").DateTimeFormat;
+            string notBefore = Certificado.NotBefore.ToString("d", dtfi);
+            string notAfter = Certificado.NotAfter.ToString("d", dtfi);
             string subject = Certificado.Subject;
-            string datosGenerales = subject;
-            string otrosDatos = datosGenerales + ",DESDE=" + notBefore;
+            string otrosDatos = subject + ",DESDE=" + notBefore;
             string texto = otrosDatos + ",HASTA=" + notAfter;
             foreach (string item in System.Text.RegularExpressions.Regex.Split(texto, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(i => i.Trim()))
             {
