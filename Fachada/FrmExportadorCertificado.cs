@@ -47,20 +47,17 @@ namespace GeneradorCertifidadoLocal.Fachada
                 }
                 RSA rsa = Certificado.GetRSAPrivateKey();
                 byte[] rawData = Certificado.GetRawCertData();
-                using (RSACryptoServiceProvider rsacsp = new())
+                X509Certificate2 certificadoNuevo = new(rawData);
+                X509Certificate2 certificado = certificadoNuevo.CopyWithPrivateKey(rsa);
+                byte[] pkcs12 = certificado.Export(X509ContentType.Pfx, txtClave.Text);
+                bool guardoSatisfactoriamente = await GuardarCertificado(pkcs12);
+                if (guardoSatisfactoriamente)
                 {
-                    X509Certificate2 certificadoNuevo = new(rawData);
-                    X509Certificate2 certificado = certificadoNuevo.CopyWithPrivateKey(rsa);
-                    byte[] pkcs12 = certificado.Export(X509ContentType.Pfx, txtClave.Text);
-                    bool guardoSatisfactoriamente = await GuardarCertificado(pkcs12);
-                    if (guardoSatisfactoriamente)
-                    {
-                        string titulo = "Notificación";
-                        MessageBoxButtons botones = MessageBoxButtons.OK;
-                        MessageBox.Show("Certificado exportado satisfactoriamente", titulo, botones);
-                    }
-                    Close();
+                    string titulo = "Notificación";
+                    MessageBoxButtons botones = MessageBoxButtons.OK;
+                    MessageBox.Show("Certificado exportado satisfactoriamente", titulo, botones);
                 }
+                Close();
             }
             catch (Exception ex)
             {
