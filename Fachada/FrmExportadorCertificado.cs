@@ -61,9 +61,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             }
             catch (Exception ex)
             {
-                string mensaje = "Error al exportar certificado";
+                string titulo = "Error al exportar certificado";
                 MessageBoxButtons botones = MessageBoxButtons.OK;
-                MessageBox.Show(ex.Message, mensaje, botones);
+                MessageBox.Show(ex.Message, titulo, botones);
             }
         }
 
@@ -105,9 +105,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             }
             catch (Exception ex)
             {
-                string mensaje = "Error al guardar certificado";
+                string titulo = "Error al guardar certificado";
                 MessageBoxButtons botones = MessageBoxButtons.OK;
-                MessageBox.Show(ex.Message, mensaje, botones);
+                MessageBox.Show(ex.Message, titulo, botones);
                 return false;
             }
         }

@@ -48,9 +48,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             }
             catch (Exception ex)
             {
-                string mensaje = "Error al consultar solicitudes";
+                string titulo = "Error al consultar solicitudes";
                 MessageBoxButtons botones = MessageBoxButtons.OK;
-                MessageBox.Show(ex.Message, mensaje, botones);
+                MessageBox.Show(ex.Message, titulo, botones);
             }
         }
 
@@ -91,9 +91,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             }
             catch (Exception ex)
             {
-                string mensaje = "Error al generar certificado";
+                string titulo = "Error al generar certificado";
                 MessageBoxButtons botones = MessageBoxButtons.OK;
-                MessageBox.Show(ex.Message, mensaje, botones);
+                MessageBox.Show(ex.Message, titulo, botones);
             }
         }
 
@@ -116,9 +116,9 @@ namespace GeneradorCertifidadoLocal.Fachada
             }
             catch (Exception ex)
             {
-                string mensaje = "Error al recuperar certificados";
+                string titulo = "Error al recuperar certificados";
                 MessageBoxButtons botones = MessageBoxButtons.OK;
-                MessageBox.Show(ex.Message, mensaje, botones);
+                MessageBox.Show(ex.Message, titulo, botones);
             }
         }
 
