@@ -134,17 +134,17 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                 {
                     cliente.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                    HttpResponseMessage respuestaErronea = await cliente.PostAsJsonAsync(
+                    HttpResponseMessage respuesta = await cliente.PostAsJsonAsync(
                     $"{ConfigurationManager.AppSettings["UrlApi"]}/Certificado/factura", datos);
 
-                    if (respuestaErronea.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                    if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
                     {
-                        string contenidoError = await respuestaErronea.Content.ReadAsStringAsync();
+                        string contenidoError = await respuesta.Content.ReadAsStringAsync();
 
                         throw new Exception(contenidoError);
                     }
 
-                    Respuesta<string>? respuestaCorrecta = await respuestaErronea.Content.ReadFromJsonAsync<Respuesta<string>?>();
+                    Respuesta<string>? respuestaCorrecta = await respuesta.Content.ReadFromJsonAsync<Respuesta<string>?>();
                     string? certificadoPublico = respuestaCorrecta?.Dato;
 
                     byte[] certBytes = Convert.FromBase64String(certificadoPublico);

@@ -17,12 +17,12 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
             {
                 using (HttpClient cliente = new())
                 {
-                    HttpResponseMessage respuestaErrorPeticion = await cliente.PostAsJsonAsync(
+                    HttpResponseMessage respuesta = await cliente.PostAsJsonAsync(
                     $"{ConfigurationManager.AppSettings["UrlApi"]}/Token", credencial);
 
-                    if (respuestaErrorPeticion.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                    if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
                     {
-                        string contenido = await respuestaErrorPeticion.Content.ReadAsStringAsync();
+                        string contenido = await respuesta.Content.ReadAsStringAsync();
 
                         var jsonOptions = new JsonSerializerOptions
                         {
@@ -31,7 +31,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                         throw new Exception(JsonSerializer.Deserialize<ErrorBack>(contenido, jsonOptions)?.Errors?[0].Detail);
                     }
 
-                    Respuesta<string>? respuestaExitosa = await respuestaErrorPeticion.Content.ReadFromJsonAsync<Respuesta<string>?>();
+                    Respuesta<string>? respuestaExitosa = await respuesta.Content.ReadFromJsonAsync<Respuesta<string>?>();
 
                     return respuestaExitosa?.Dato;
                 }

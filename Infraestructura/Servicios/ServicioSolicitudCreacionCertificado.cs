@@ -28,11 +28,11 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
 
                 using HttpClient cliente = new();
                 cliente.DefaultRequestHeaders.Add("Authorization", $"Bearer {token}");
-                HttpResponseMessage respuestaErrorCertificadoBody = await cliente.GetAsync(url);
+                HttpResponseMessage respuesta = await cliente.GetAsync(url);
 
-                if (respuestaErrorCertificadoBody.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
                 {
-                    string contenido = await respuestaErrorCertificadoBody.Content.ReadAsStringAsync();
+                    string contenido = await respuesta.Content.ReadAsStringAsync();
 
                     var jsonOptions = new JsonSerializerOptions
                     {
@@ -42,7 +42,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                     throw new Exception(JsonSerializer.Deserialize<ErrorBack>(contenido, jsonOptions)?.Errors?[0].Detail);
                 }
 
-                Respuesta<IEnumerable<SolicitudCreacionCertificado>?>? solicitudes = await respuestaErrorCertificadoBody.Content.ReadFromJsonAsync<Respuesta<IEnumerable<SolicitudCreacionCertificado>?>?>();
+                Respuesta<IEnumerable<SolicitudCreacionCertificado>?>? solicitudes = await respuesta.Content.ReadFromJsonAsync<Respuesta<IEnumerable<SolicitudCreacionCertificado>?>?>();
 
                 return solicitudes?.Dato?.ToList().Select(i =>
                 {
