@@ -137,7 +137,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                     HttpResponseMessage respuesta = await cliente.PostAsJsonAsync(
                     $"{ConfigurationManager.AppSettings["UrlApi"]}/Certificado/factura", datos);
 
-                    if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                    if (respuesta.StatusCode == HttpStatusCode.BadRequest)
                     {
                         string contenidoError = await respuesta.Content.ReadAsStringAsync();
 

@@ -20,7 +20,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                     HttpResponseMessage respuesta = await cliente.PostAsJsonAsync(
                     $"{ConfigurationManager.AppSettings["UrlApi"]}/Token", credencial);
 
-                    if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                    if (respuesta.StatusCode == HttpStatusCode.BadRequest)
                     {
                         string contenido = await respuesta.Content.ReadAsStringAsync();
 

@@ -30,7 +30,7 @@ namespace GeneradorCertificadoLocal.Infraestructura.Servicios
                 cliente.DefaultRequestHeaders.Add("Authorization", $"Bearer {token}");
                 HttpResponseMessage respuesta = await cliente.GetAsync(url);
 
-                if (respuesta.StatusCode.ToString() == HttpStatusCode.BadRequest.ToString())
+                if (respuesta.StatusCode == HttpStatusCode.BadRequest)
                 {
                     string contenido = await respuesta.Content.ReadAsStringAsync();
 
