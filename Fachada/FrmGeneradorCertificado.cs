@@ -13,7 +13,7 @@ namespace GeneradorCertifidadoLocal.Fachada
         private readonly IRecuperadorCertificados recuperadorCertificados;
         private string token = "";
         private IContainer components;
-        private Label label3;
+        private Label lblTitulo;
         private Label lblUsuario;
         private Label lblClave;
         private Label lblCorreo;
@@ -138,7 +138,7 @@ namespace GeneradorCertifidadoLocal.Fachada
 
         private void InitializeComponent()
         {
-            label3 = new Label();
+            lblTitulo = new Label();
             lblUsuario = new Label();
             lblClave = new Label();
             lblCorreo = new Label();
@@ -154,14 +154,14 @@ namespace GeneradorCertifidadoLocal.Fachada
             btnExportarCertificado = new Button();
             SuspendLayout();
             // 
-            // label3
+            // lblTitulo
             // 
-            label3.AutoSize = true;
-            label3.Font = new Font("Segoe UI", 12F, FontStyle.Bold, GraphicsUnit.Point);
-            label3.ForeColor = Color.FromArgb(207, 46, 46);
-            label3.Location = new Point(150, 12);
-            label3.Name = "label3";
-            label3.Text = "Generador de certificados locales";
+            lblTitulo.AutoSize = true;
+            lblTitulo.Font = new Font("Segoe UI", 12F, FontStyle.Bold, GraphicsUnit.Point);
+            lblTitulo.ForeColor = Color.FromArgb(207, 46, 46);
+            lblTitulo.Location = new Point(150, 12);
+            lblTitulo.Name = "lblTitulo";
+            lblTitulo.Text = "Generador de certificados locales";
             // 
             // lblUsuario, lblClave, lblCorreo, lblSolicitud, lblCertificados
             // 
@@ -250,7 +250,7 @@ namespace GeneradorCertifidadoLocal.Fachada
             // FrmGeneradorCertificado
             // 
             ClientSize = new Size(600, 500);
-            Controls.AddRange(new Control[] { label3, lblUsuario, lblClave, lblCorreo, lblSolicitud, lblCertificados, txtUsuario, txtClave,
+            Controls.AddRange(new Control[] { lblTitulo, lblUsuario, lblClave, lblCorreo, lblSolicitud, lblCertificados, txtUsuario, txtClave,
                 txtCorreo, btnConsultarSolicitudes, cmbSolicitudes, btnGenerarCertificado, listCertificados, btnExportarCertificado });
             Name = "FrmGeneradorCertificado";
             StartPosition = FormStartPosition.CenterScreen;
